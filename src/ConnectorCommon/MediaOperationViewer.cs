@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
-using MediaExchange;
 using System.Drawing.Drawing2D;
 
 namespace Obvivia.ConnectorCommon

@@ -58,7 +58,7 @@ namespace Obvivia.FacebookCommunity
         {
             List<FacebookPhoto> photos = new List<FacebookPhoto>();
 
-            JSONObjectCollection objList = objSession.QueryConnection(this.sID, "photos");
+            JSONArray objList = objSession.QueryConnection(this.sID, "photos");
             foreach (JSONObject photo in objList.Values)
             {
                 photos.Add(new FacebookPhoto(objSession, photo, FacebookBase.BaseLoadState.Partial));

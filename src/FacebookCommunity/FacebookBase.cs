@@ -9,6 +9,8 @@ namespace Obvivia.FacebookCommunity
     /// </summary>
     public abstract class FacebookBase
     {
+        public enum BaseLoadState { Empty, Full, Partial, Error }
+
         protected string sID = string.Empty;
         protected FacebookSession objSession = null;
         private BaseLoadState nState = BaseLoadState.Empty;

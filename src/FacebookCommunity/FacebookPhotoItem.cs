@@ -1,5 +1,4 @@
 using System.Drawing;
-using MediaExchange.Canvas;
 using Obvivia.ConnectorCommon;
 
 namespace Obvivia.FacebookCommunity

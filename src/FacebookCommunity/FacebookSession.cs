@@ -9,7 +9,10 @@ using Obvivia.ConnectorCommon;
 
 namespace Obvivia.FacebookCommunity
 {
-    public delegate void FacebookActivityLogHandler(object Sender, System.Exception ex);
+    /// <summary>
+    /// Receives the session together with the exception being reported.
+    /// </summary>
+    public delegate void FacebookActivityLogHandler(FacebookSession Session, Exception ex);
 
     /// <summary>
     /// This little tool logs in to Facebook and keeps track of the client-end user login.
@@ -30,7 +33,8 @@ namespace Obvivia.FacebookCommunity
         private bool bSessionExpires = false;
         private string sUserId = string.Empty;
         private string sDumpPath = string.Empty;
-        private string sGraphAPIBaseUrl = @"https://graph.facebook.com/";
+        // FACEBOOK_BASE_URL, where set, points the Graph API at another server, such as a stand-in.
+        private string sGraphAPIBaseUrl = Environment.GetEnvironmentVariable("FACEBOOK_BASE_URL") ?? @"https://graph.facebook.com/";
 
         /// <summary>
         /// Verifies that the session is valid, or reconnects if necessary
@@ -73,7 +77,7 @@ namespace Obvivia.FacebookCommunity
                 // login.
                 objCache = new InternetCache();
 
-                objUser = new FacebookUser(this, QueryID("Me"), BaseLoadState.Full);
+                objUser = new FacebookUser(this, QueryID("Me"), FacebookBase.BaseLoadState.Full);
                 sUserId = objUser.ID;
 
                 objAlbums = new FacebookAlbums(this);

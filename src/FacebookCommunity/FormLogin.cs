@@ -8,10 +8,11 @@ namespace Obvivia.FacebookCommunity
     {
         /// <summary>
         /// Placeholders take the app ID, the permission list and the redirect URL. response_type
-        /// asks for both code and token (%20 is a space).
+        /// asks for both code and token (%20 is a space). FACEBOOK_BASE_URL, where set, points both
+        /// addresses at another server, such as a stand-in.
         /// </summary>
-        private string sLoginURL = "https://www.facebook.com/dialog/oauth?client_id={0}&scope={1}&response_type=code%20token&redirect_uri={2}";
-        private string sResultURL = "http://connector-services.example/CoreServices/facebookauthresponse.htm";
+        private string sLoginURL = (Environment.GetEnvironmentVariable("FACEBOOK_BASE_URL") ?? "https://www.facebook.com/") + "dialog/oauth?client_id={0}&scope={1}&response_type=code%20token&redirect_uri={2}";
+        private string sResultURL = (Environment.GetEnvironmentVariable("FACEBOOK_BASE_URL") ?? "http://connector-services.example/") + "CoreServices/facebookauthresponse.htm";
         private string sPermissions = "user_about_me,user_photos,read_friendlists,read_stream,publish_stream";
         private string sSession = string.Empty;
 
@@ -33,7 +34,7 @@ namespace Obvivia.FacebookCommunity
                 Console.WriteLine(e.Url.GetLeftPart(UriPartial.Path));
                 // Only navigations to the redirect host are parsed. Login and consent pages pass
                 // through.
-                if (e.Url.Host.ToLower().Contains("connector-services.example"))
+                if (e.Url.Host.ToLower().Contains(new Uri(sResultURL).Host))
                 {
                     string url = e.Url.ToString();
                     string sParam = string.Empty;
