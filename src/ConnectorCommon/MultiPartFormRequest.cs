@@ -159,7 +159,7 @@ namespace Obvivia.ConnectorCommon
                 // Assemble all the pieces
                 if (!bCompleted)
                 {
-                    Write("\r\n--" + sBoundary + "--\r\n");
+                    Write("--" + sBoundary + "--\r\n");
                     bCompleted = true;
                     ms.Close();
                 }

@@ -37,11 +37,6 @@ namespace FacebookStandIn
         /// </summary>
         public int TokenLifetime = 3600;
 
-        /// <summary>
-        /// How many times the sign-in dialog issued a token.
-        /// </summary>
-        public int SignIns;
-
         public FacebookServer(string DataFolder)
         {
             sDataFolder = DataFolder;
@@ -72,22 +67,6 @@ namespace FacebookStandIn
             objThread.Start();
         }
 
-        public void Stop()
-        {
-            objListener.Close();
-        }
-
-        /// <summary>
-        /// Makes every issued token unknown, as when the user revokes the application.
-        /// </summary>
-        public void RevokeTokens()
-        {
-            lock (objLock)
-            {
-                dicTokens.Clear();
-            }
-        }
-
         private void Listen()
         {
             while (objListener.IsListening)
@@ -95,7 +74,9 @@ namespace FacebookStandIn
                 try
                 {
                     HttpListenerContext objContext = objListener.GetContext();
-                    ThreadPool.QueueUserWorkItem(delegate { Serve(objContext); });
+                    Thread objWorker = new Thread(delegate () { Serve(objContext); });
+                    objWorker.IsBackground = true;
+                    objWorker.Start();
                 }
                 catch (Exception)
                 {
@@ -155,7 +136,6 @@ namespace FacebookStandIn
 
             string sToken = Guid.NewGuid().ToString("N");
             dicTokens[sToken] = new KeyValuePair<string, DateTime>(sSignedInUser, DateTime.Now.AddSeconds(TokenLifetime));
-            SignIns++;
             Redirect(Context, string.Format("{0}#access_token={1}&expires_in={2}", sRedirect, sToken, TokenLifetime));
         }
 

@@ -1,4 +1,4 @@
-// Starts the Facebook stand-in: FacebookStandIn.exe PORT [DATA-FOLDER]
+// Starts the Facebook stand-in: FacebookStandIn.exe PORT [TOKEN-LIFETIME-SECONDS]
 using System;
 using System.IO;
 using System.Threading;
@@ -9,8 +9,9 @@ namespace FacebookStandIn
     {
         public static void Main(string[] args)
         {
-            string sData = args.Length > 1 ? args[1] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "facebook-data");
-            FacebookServer objServer = new FacebookServer(sData);
+            FacebookServer objServer = new FacebookServer(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "facebook-data"));
+            if (args.Length > 1)
+                objServer.TokenLifetime = int.Parse(args[1]);
             objServer.Start(int.Parse(args[0]));
             Console.WriteLine("Facebook stand-in at " + objServer.BaseURL);
             Thread.Sleep(Timeout.Infinite);
