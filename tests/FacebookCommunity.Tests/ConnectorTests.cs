@@ -60,6 +60,62 @@ namespace Obvivia.FacebookCommunity.Tests
         }
     }
 
+    public class GraphTests : StandInTest
+    {
+        [Fact]
+        public void ObjectsLoadMissingFieldsOnceAndStayInErrorAfterAFailure()
+        {
+            Assert.True(SignIn());
+            FacebookSession objSession = objController.Session;
+            FacebookUser[] aFriends = objSession.CurrentUser.GetFriends();
+            Assert.Equal("Ben Friend", aFriends[0].Name);
+            Assert.Equal("Ben", aFriends[0].FirstName);
+
+            // Facebook goes away: what is loaded stays readable, what is not fails once
+            Restart(3600);
+            Assert.Equal("en_GB", aFriends[0].Locale);
+            Assert.Equal("Ann", objSession.CurrentUser.FirstName);
+            Assert.Equal(string.Empty, objSession.CurrentUser.GetType().BaseType.GetMethod("GetString", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(objSession.CurrentUser, new object[] { "missing" }));
+            Assert.ThrowsAny<Exception>(() => aFriends[1].FirstName);
+            Assert.Equal(string.Empty, aFriends[1].FirstName);
+            objSession.CurrentUser.Refresh();
+            Assert.ThrowsAny<Exception>(() => objSession.CurrentUser.Name);
+        }
+
+        [Fact]
+        public void UrlsCarryEncodedPairsAndTheToken()
+        {
+            Assert.True(SignIn());
+            string sURL = objController.Session.BuildURL("1000", "picture", "type", "small x");
+            Assert.StartsWith(sBaseURL + "1000/picture?type=small+x&access_token=", sURL);
+            Assert.ThrowsAny<Exception>(() => objController.Session.BuildURL("1000", "picture", "type"));
+        }
+
+        private class Upload : MediaAsyncOperation
+        {
+        }
+
+        [Fact]
+        public void MultipartRequestReportsProgressByBlocksAndStopsOnCancel()
+        {
+            Upload op = new Upload();
+            System.Collections.Generic.List<float> lstPercent = new System.Collections.Generic.List<float>();
+            op.Changed += delegate { lstPercent.Add(op.Percent); };
+            MultiPartFormRequest objRequest = new MultiPartFormRequest();
+            objRequest.AddFile("source", "a.png", "image/png", new byte[20000]);
+            objRequest.BuildRequest(sBaseURL + "upload", op).GetResponse().Close();
+            Assert.Equal(3, lstPercent.Count);
+            Assert.Equal(1, lstPercent[2]);
+
+            Upload opCancelled = new Upload();
+            opCancelled.CancelRequested = true;
+            MultiPartFormRequest objCancelled = new MultiPartFormRequest();
+            objCancelled.AddFile("source", "a.png", "image/png", new byte[20000]);
+            Assert.ThrowsAny<Exception>(() => objCancelled.BuildRequest(sBaseURL + "upload", opCancelled));
+            Assert.Equal(MediaAsyncOperation.State.Canceled, opCancelled.CurrentState);
+        }
+    }
+
     public class BrowseTests : StandInTest
     {
         [Fact]
