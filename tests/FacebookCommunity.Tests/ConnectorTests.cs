@@ -75,7 +75,7 @@ namespace Obvivia.FacebookCommunity.Tests
             Restart(3600);
             Assert.Equal("en_GB", aFriends[0].Locale);
             Assert.Equal("Ann", objSession.CurrentUser.FirstName);
-            Assert.Equal(string.Empty, objSession.CurrentUser.GetType().BaseType.GetMethod("GetString", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(objSession.CurrentUser, new object[] { "missing" }));
+            Assert.Equal(string.Empty, typeof(FacebookBase).GetMethod("GetString", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(objSession.CurrentUser, new object[] { "missing" }));
             Assert.ThrowsAny<Exception>(() => aFriends[1].FirstName);
             Assert.Equal(string.Empty, aFriends[1].FirstName);
             objSession.CurrentUser.Refresh();
