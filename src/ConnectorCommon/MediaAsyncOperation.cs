@@ -124,7 +124,7 @@ namespace Obvivia.ConnectorCommon
 
         /// <summary>
         /// Waits up to 100000 ms (100 seconds) for the worker, then aborts it. Called on the worker
-        /// thread through Abort, Join on the current thread would block for that long.
+        /// thread itself through Abort, it returns at once.
         /// </summary>
         private void KillThread()
         {
@@ -132,7 +132,7 @@ namespace Obvivia.ConnectorCommon
             try
             {
                 Thread tmp = objThread;
-                if (tmp == null)
+                if ((tmp == null) || (tmp == Thread.CurrentThread))
                 {
                     return;
                 }

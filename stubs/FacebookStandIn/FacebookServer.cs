@@ -165,7 +165,14 @@ namespace FacebookStandIn
                 if (sConnection == "albums" && sKind == "users" && sID == token.Key)
                     Answer(Context, Create("albums", "owner", sID, objRequest.QueryString["name"], null));
                 else if (sConnection == "photos" && sKind == "albums")
-                    Answer(Context, Create("photos", "album", sID, objRequest.QueryString["message"], ReadSource(objRequest)));
+                {
+                    // A post without a complete "source" part creates no photo
+                    byte[] aSource = ReadSource(objRequest);
+                    if (aSource != null)
+                        Answer(Context, Create("photos", "album", sID, objRequest.QueryString["message"], aSource));
+                    else
+                        Error(Context, "OAuthException", "(#324) Requires upload file");
+                }
                 else
                     Error(Context, "GraphMethodException", "Unsupported post request.");
                 return;
@@ -270,7 +277,7 @@ namespace FacebookStandIn
         #region Wire
 
         /// <summary>
-        /// Reads the multipart part named "source" from a photo upload.
+        /// Reads the multipart part named "source" from a photo upload; null when it is missing or cut short.
         /// </summary>
         private static byte[] ReadSource(HttpListenerRequest Request)
         {

@@ -187,9 +187,14 @@ namespace Obvivia.FacebookCommunity.Tests
         private class WaitingOperation : MediaAsyncOperation
         {
             public ManualResetEvent evtRelease = new ManualResetEvent(false);
+            public Thread objWorker;
+            public Exception exFailure;
             protected override void DoOperation()
             {
+                objWorker = Thread.CurrentThread;
                 evtRelease.WaitOne();
+                if (exFailure != null)
+                    throw exFailure;
             }
         }
 
@@ -217,6 +222,15 @@ namespace Obvivia.FacebookCommunity.Tests
             opCancelled.Cancel();
             Assert.Equal(MediaAsyncOperation.State.Canceled, opCancelled.CurrentState);
             Assert.True(opCancelled.CancelRequested);
+
+            // A worker that fails aborts itself and ends at once, without waiting on itself
+            WaitingOperation opFailed = new WaitingOperation();
+            opFailed.exFailure = new Exception("failed");
+            opFailed.Start();
+            opFailed.evtRelease.Set();
+            SpinWait.SpinUntil(() => opFailed.objWorker != null, 5000);
+            Assert.True(opFailed.objWorker.Join(5000));
+            Assert.Equal(MediaAsyncOperation.State.Aborted, opFailed.CurrentState);
         }
 
         [Fact]
