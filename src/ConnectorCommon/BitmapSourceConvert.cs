@@ -46,9 +46,9 @@ namespace Obvivia.ConnectorCommon {
 			//-------------------------------------------------------------------
 			int nWidth = Target.PixelWidth;
 			int nHeight = Target.PixelHeight;
-			// Row size is width times bytes per pixel. For example, width 100 gives 300 bytes at
-			// 24 bits per pixel and 400 bytes at 32.
-			int nStride = nWidth * ((Target.Format.BitsPerPixel + 7) / 8);
+			// Row size is width times bytes per pixel, rounded up to a multiple of four as GDI+
+			// requires. For example, width 101 gives 303 bytes at 24 bits per pixel, padded to 304.
+			int nStride = (nWidth * ((Target.Format.BitsPerPixel + 7) / 8) + 3) & ~3;
 			byte[] aBytes = new byte[nHeight * nStride];
 
 			unsafe {

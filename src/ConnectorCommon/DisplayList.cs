@@ -611,7 +611,7 @@ namespace Obvivia.ConnectorCommon
         // Request the item to schedule background loading
         internal void RequestBackgroundProcessing(DisplayListItem TargetItem)
         {
-            queBackground.Enqueue(TargetItem);
+            BackgroundEnqueue(TargetItem);
 
             // Tell background thread that there is work
             evtBackground.Set();
@@ -644,7 +644,7 @@ namespace Obvivia.ConnectorCommon
         {
             try
             {
-                while (bBackgroundActive)
+                while (bBackgroundActive && objBackgroundThread == Thread.CurrentThread)
                 {
                     // Clear out background processing where possible
                     while (queBackground.Count > 0)
@@ -664,8 +664,8 @@ namespace Obvivia.ConnectorCommon
                             // Grab the item
                             DisplayListItem itm = BackgroundDequeue();
 
-                            // Process it
-                            if (!ProcessItem(itm))
+                            // Process it; a paint may have purged the queue since the count check
+                            if (itm != null && !ProcessItem(itm))
                                 BackgroundEnqueue(itm);
                         }
                     }
@@ -686,11 +686,14 @@ namespace Obvivia.ConnectorCommon
             finally
             {
                 // Clears the flag and thread on any exit so the next request starts a fresh
-                // thread.
-                PurgeBackgroundQueue();
+                // thread, unless a newer worker has already taken over.
+                if (this.objBackgroundThread == Thread.CurrentThread)
+                {
+                    PurgeBackgroundQueue();
 
-                this.objBackgroundThread = null;
-                this.bBackgroundActive = false;
+                    this.objBackgroundThread = null;
+                    this.bBackgroundActive = false;
+                }
             }
         }
 
@@ -703,7 +706,7 @@ namespace Obvivia.ConnectorCommon
         private DisplayListItem BackgroundDequeue()
         {
             lock (queBackground)
-                return queBackground.Dequeue();
+                return queBackground.Count > 0 ? queBackground.Dequeue() : null;
         }
 
         private void PurgeBackgroundQueue()
@@ -759,7 +762,7 @@ namespace Obvivia.ConnectorCommon
         // Protect against dispose then paint
         public void ClearItems()
         {
-            queBackground.Clear();
+            PurgeBackgroundQueue();
 
             foreach (DisplayListItem itm in lstItems)
                 itm.Dispose();
@@ -769,7 +772,7 @@ namespace Obvivia.ConnectorCommon
             // Clearing the flag and signalling the event lets a running worker leave its wait and
             // exit.
             bBackgroundActive = false;
-            queBackground.Clear();
+            PurgeBackgroundQueue();
             evtBackground.Set();
 
             // Scrolls back to the start for the next set of items.
@@ -982,6 +985,9 @@ namespace Obvivia.ConnectorCommon
             {
                 components.Dispose();
             }
+            // Releases the item images and lets a running worker exit.
+            if (disposing)
+                ClearItems();
             base.Dispose(disposing);
         }
         #endregion
@@ -1356,8 +1362,8 @@ namespace Obvivia.ConnectorCommon
             {
                 // Polled on each paint until the data is ready. Until then the cell draws with no
                 // image.
-                using(System.IO.MemoryStream ms = new System.IO.MemoryStream(entry.GetData()))
-                    objImage = Image.FromStream(ms);
+                // The stream stays open for the image's lifetime, as GDI+ requires.
+                objImage = Image.FromStream(new System.IO.MemoryStream(entry.GetData()));
             }
         }
 

@@ -179,16 +179,17 @@ namespace Obvivia.ConnectorCommon
 
         public static bool Show(string Caption, string Prompt, ref string Result, int MaxLength)
         {
-            FormInputBox frmDlg = new FormInputBox();
-
-            return frmDlg.InternalShow(Caption, Prompt, ref Result, MaxLength);
+            using (FormInputBox frmDlg = new FormInputBox())
+                return frmDlg.InternalShow(Caption, Prompt, ref Result, MaxLength);
         }
 
         public static bool ShowPassword(string Caption, string Prompt, ref string Result, int MaxLength)
         {
-            FormInputBox frmDlg = new FormInputBox();
-            frmDlg.SetPasswordChar();
-            return frmDlg.InternalShow(Caption, Prompt, ref Result, MaxLength);
+            using (FormInputBox frmDlg = new FormInputBox())
+            {
+                frmDlg.SetPasswordChar();
+                return frmDlg.InternalShow(Caption, Prompt, ref Result, MaxLength);
+            }
         }
 
         /// <summary>
@@ -196,11 +197,13 @@ namespace Obvivia.ConnectorCommon
         /// </summary>
         public static string Show(string Caption, string Prompt, string InitialValue, int MaxLength)
         {
-            FormInputBox frmDlg = new FormInputBox();
-            string strInput = InitialValue;
-            if (!frmDlg.InternalShow(Caption, Prompt, ref strInput, MaxLength))
-                return "";
-            else return strInput;
+            using (FormInputBox frmDlg = new FormInputBox())
+            {
+                string strInput = InitialValue;
+                if (!frmDlg.InternalShow(Caption, Prompt, ref strInput, MaxLength))
+                    return "";
+                else return strInput;
+            }
         }
 
         private void txtInput_TextChanged(object sender, EventArgs e)

@@ -59,13 +59,11 @@ namespace Obvivia.ConnectorCommon
         /// </summary>
         public Bitmap DownloadImage(string URL, int WaitSeconds)
         {
-            // Fetch and decode jpg/png from the url   
+            // Fetch and decode jpg/png from the url; the stream stays open for the bitmap's
+            // lifetime, as GDI+ requires.
             try
             {
-                using (MemoryStream s = new MemoryStream(DownloadData(URL, WaitSeconds)))
-                {
-                    return (Bitmap)Bitmap.FromStream(s);
-                }
+                return (Bitmap)Bitmap.FromStream(new MemoryStream(DownloadData(URL, WaitSeconds)));
             }
             catch (Exception ex)
             {
@@ -203,6 +201,7 @@ namespace Obvivia.ConnectorCommon
                 catch (Exception ex)
                 {
                     System.Console.WriteLine(ex.Message);
+                    webClient = (WebClient)GCSupport.SafeDispose(webClient);
                     exError = ex;
                     nState = EntryState.Error;
                     return false;
@@ -211,17 +210,17 @@ namespace Obvivia.ConnectorCommon
 
             public void Wait(int Seconds)
             {
-                // Wait for something to happen
+                // Wait for something to happen, including the start of an entry still Pending in
+                // the queue
                 DateTime dtStop = DateTime.Now.AddSeconds(Seconds);
-                // Nothing is waited on while the entry is still Pending in the queue, so callers
-                // get null data for it.
-                while (this.nState == EntryState.Downloading)
+                while (this.nState == EntryState.Downloading || this.nState == EntryState.Pending)
                 {
                     if (DateTime.Now > dtStop)
                     {
                         // On timeout the entry stays in Error permanently, so a retry must use a
-                        // new cache.
-                        webClient.CancelAsync();
+                        // new cache. A Pending entry has no client yet.
+                        if (webClient != null)
+                            webClient.CancelAsync();
                         nState = EntryState.Error;
                         exError = new TimeoutException();
                         throw new Exception("Download timed out");
@@ -264,6 +263,8 @@ namespace Obvivia.ConnectorCommon
                     {
                         exError = ex;
                         nState = EntryState.Error;
+                        // The slot is freed on a failure too, so queued downloads still start.
+                        host.CompleteRequest(this);
                     }
                 }
             }

@@ -190,9 +190,13 @@ namespace Obvivia.ConnectorCommon
 
             char c = GetChar();
             // The loop stops only on a quote seen in Idle state. An escaped quote arrives in
-            // Escape state and becomes part of the text.
+            // Escape state and becomes part of the text. The end of the input before that quote
+            // rejects the document.
             while (c != '"' || parse != StringParse.Idle)
             {
+                if (c == '\0' && nOffset == sInput.Length)
+                    throw ParseException;
+
                 switch (parse)
                 {
                     case StringParse.Idle:
@@ -290,8 +294,9 @@ namespace Obvivia.ConnectorCommon
         JSONNumber ParseNumber()
         {
             NumberParse parse = NumberParse.Idle;
-            long lIntegerVal = 0;
-            long lFractionVal = 0;
+            // Doubles, so that twenty or more digits lose precision instead of overflowing.
+            double dIntegerVal = 0;
+            double dFractionVal = 0;
             int nFractionDigits = 0;
             long lExpVal = 0;
             int nSign = 1;
@@ -308,14 +313,16 @@ namespace Obvivia.ConnectorCommon
                             nSign = -1;
                         else if (char.IsDigit(c))
                         {
-                            lIntegerVal = c - '0';
+                            dIntegerVal = c - '0';
                             parse = NumberParse.Value;
                         }
+                        else
+                            throw ParseException;
                         break;
 
                     case NumberParse.Value:
                         if (char.IsDigit(c))
-                            lIntegerVal = lIntegerVal * 10 + (c - '0');
+                            dIntegerVal = dIntegerVal * 10 + (c - '0');
                         else if (c == '.')
                             parse = NumberParse.Fraction;
                         else if (c == 'e' || c == 'E')
@@ -332,7 +339,7 @@ namespace Obvivia.ConnectorCommon
                     case NumberParse.Fraction:
                         if (char.IsDigit(c))
                         {
-                            lFractionVal = lFractionVal * 10 + (c - '0');
+                            dFractionVal = dFractionVal * 10 + (c - '0');
                             nFractionDigits++;
                         }
                         else if (c == 'e' || c == 'E')
@@ -377,7 +384,7 @@ namespace Obvivia.ConnectorCommon
 
             // The fraction is scaled by its digit count, so leading zeros count. "1.05" gives
             // 5/10^2 = 0.05. "-1.25e2" gives -1 * (1 + 25/100) * 10^2 = -125.
-            double d = nSign * (lIntegerVal + (double)lFractionVal / Math.Pow(10.0, (double)nFractionDigits)) *
+            double d = nSign * (dIntegerVal + dFractionVal / Math.Pow(10.0, (double)nFractionDigits)) *
                 Math.Pow(10.0, nExpSign * lExpVal);
             return new JSONNumber(d);
         }

@@ -132,6 +132,7 @@ namespace Obvivia.ConnectorCommon
                 StringFormat fmt = new StringFormat(StringFormatFlags.NoWrap);
                 fmt.Trimming = StringTrimming.EllipsisCharacter;
                 g.DrawString(oper.Title, this.Font, Brushes.Black, rcTitle, fmt);
+                fmt.Dispose();
 
                 Rectangle rcPercent = new Rectangle(rc.Right - nMargin - nWidth, rc.Top + (rc.Height - nHeight) / 2,
                                    nWidth, nHeight);

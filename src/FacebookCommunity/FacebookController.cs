@@ -47,12 +47,9 @@ namespace Obvivia.FacebookCommunity
             // Load resources
             const string strLogoPath  = "Obvivia.FacebookCommunity.FacebookLogo.png";
             // The logo resource is required: if it is missing the stream is null and FromStream
-            // throws, so construction fails.
-            using (System.IO.Stream dat = this.GetType().Assembly.GetManifestResourceStream(strLogoPath))
-            {
-
-                bmpLogo = (System.Drawing.Bitmap)(System.Drawing.Bitmap.FromStream(dat));
-            }
+            // throws, so construction fails. The stream stays open for the bitmap's lifetime, as
+            // GDI+ requires.
+            bmpLogo = (System.Drawing.Bitmap)(System.Drawing.Bitmap.FromStream(this.GetType().Assembly.GetManifestResourceStream(strLogoPath)));
 
             // The icon is optional; any failure leaves AppIcon null, and users of AppIcon must
             // allow for that.
@@ -81,7 +78,8 @@ namespace Obvivia.FacebookCommunity
 
         protected override void Dispose(bool disposing)
         {
-            
+            if (disposing)
+                bmpLogo = GCSupport.SafeDispose(bmpLogo);
             base.Dispose(disposing);
         }
 

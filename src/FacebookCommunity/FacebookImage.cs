@@ -55,11 +55,9 @@ namespace Obvivia.FacebookCommunity {
             // argument is passed through to the cache unchanged.
             byte[] aData = this.objSession.Cache.DownloadData(this.sURL, 300);
 
-            using (MemoryStream streamImage = new MemoryStream(aData)) {
-                // The data is decoded from memory, and the cast assumes the decoded image is a
-                // Bitmap.
-                return (Bitmap)Bitmap.FromStream(streamImage);
-            }
+            // The data is decoded from memory, and the cast assumes the decoded image is a
+            // Bitmap. The stream stays open for the bitmap's lifetime, as GDI+ requires.
+            return (Bitmap)Bitmap.FromStream(new MemoryStream(aData));
 		}
 
 		#endregion

@@ -53,8 +53,8 @@ namespace Obvivia.FacebookCommunity
             }
 
             // Ask user to pick photos
-            frmBrowse = new FormBrowse();
-            this.lstResults = frmBrowse.ShowPhotos(this.Facebook);
+            using (frmBrowse = new FormBrowse())
+                this.lstResults = frmBrowse.ShowPhotos(this.Facebook);
         }
     }
 

@@ -70,6 +70,7 @@ namespace Obvivia.FacebookCommunity
             sf.Trimming = StringTrimming.EllipsisCharacter;
             sf.Alignment = StringAlignment.Center;
             g.DrawString(album.Name, f, Brushes.DimGray, rcCaption, sf);
+            sf.Dispose();
 
             Rectangle rcPhoto = Bounds;
             rcPhoto.Height -= szCaption.Height + border;
@@ -172,6 +173,7 @@ namespace Obvivia.FacebookCommunity
                     g.DrawString(user.Name, fMediumBold, Brushes.SteelBlue, rcLine, sf);
                 }
             }
+            sf.Dispose();
         }
     }
 }

@@ -74,7 +74,8 @@ namespace Obvivia.FacebookCommunity
                 dtExpiration = DateTime.Now.AddSeconds(Convert.ToInt32(frm.ExpiresIn));
                 // The token must already be stored before QueryID("Me"), because every request URL
                 // carries it. The cache, user, albums and photos are rebuilt on each successful
-                // login.
+                // login; the previous cache is released first.
+                GCSupport.SafeDispose((IDisposable)objCache);
                 objCache = new InternetCache();
 
                 objUser = new FacebookUser(this, QueryID("Me"), FacebookBase.BaseLoadState.Full);

@@ -102,6 +102,9 @@ namespace Obvivia.FacebookCommunity
 			{
 				components.Dispose();
 			}
+			// A preview still shown when the dialog closes is released here.
+			if (disposing)
+				this.bmpImage = GCSupport.SafeDispose(this.bmpImage);
 			base.Dispose(disposing);
 		}
 
@@ -565,6 +568,11 @@ namespace Obvivia.FacebookCommunity
 
 				SetEnable();
 			}
+			catch (Exception oException)
+			{
+				// A failed download is passed to the host, and the dialog stays on the lists.
+				controller.PostMessageToHost(oException, true);
+			}
 			finally
 			{
 				this.Cursor = Cursors.Default;
@@ -652,6 +660,8 @@ namespace Obvivia.FacebookCommunity
 				FacebookPhoto objPhoto;
 	            MediaStream objImage;
 
+				// Streams from an earlier try that failed part way are dropped first.
+				this.lstPhotos.Clear();
 				foreach (DisplayListItem objItem in this.dlistPhotos.SelectedItems)
 				{
 					// Items that are not photo items are skipped.
@@ -659,8 +669,7 @@ namespace Obvivia.FacebookCommunity
 					{
 						objPhoto = ((FacebookPhotoItem) objItem).Photo;
 						// The Uri constructor throws on a malformed address. The error is shown
-						// and the dialog stays open, but streams added before it remain in
-						// lstPhotos.
+						// and the dialog stays open.
 						objImage = new MediaStream(new System.Uri(objPhoto.Picture.URL), objPhoto.Name);
                         this.lstPhotos.Add(objImage);
 					}
@@ -686,13 +695,13 @@ namespace Obvivia.FacebookCommunity
 				FacebookPhoto objPhoto;
 				MediaStream objImage;
 
+				this.lstPhotos.Clear();
 				foreach (DisplayListItem objItem in this.dlistPhotos.AllItems)
 				{
 					if (objItem is FacebookPhotoItem)
 					{
 						objPhoto = ((FacebookPhotoItem) objItem).Photo;
-						// The same rule applies here: a bad address stops the loop but keeps
-						// earlier entries.
+						// The same rule applies here: a bad address stops the loop.
 						objImage = new MediaStream(new System.Uri(objPhoto.Picture.URL), objPhoto.Name);
 						this.lstPhotos.Add(objImage);
 					}
@@ -808,6 +817,7 @@ namespace Obvivia.FacebookCommunity
 						rectText,
 						oFormat
 					);
+					oFormat.Dispose();
 
 					// The remaining image area shrinks by the title height plus an 8-pixel gap.
 					rectAll.Height -= szText.Height + 8;

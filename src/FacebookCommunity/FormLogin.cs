@@ -38,13 +38,13 @@ namespace Obvivia.FacebookCommunity
                 {
                     string url = e.Url.ToString();
                     string sParam = string.Empty;
-                    // Parameters may come after '?' or after the '#' fragment; '?' is checked
-                    // first.
+                    // Parameters may come after '?', after the '#' fragment, or both; '?' is
+                    // checked first, and a fragment after it is read as more parameters.
                     int nPos = url.IndexOf("?");
                     if(nPos < 0)
                         nPos = url.IndexOf("#");
                     if (nPos >= 0)
-                        sParam = url.Substring(nPos + 1);
+                        sParam = url.Substring(nPos + 1).Replace('#', '&');
 
                     System.Collections.Specialized.NameValueCollection qs = System.Web.HttpUtility.ParseQueryString(sParam);
                     foreach (string k in qs.AllKeys)

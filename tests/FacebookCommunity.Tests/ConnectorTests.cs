@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Obvivia.ConnectorCommon;
@@ -133,8 +132,7 @@ namespace Obvivia.FacebookCommunity.Tests
                 {
                     Assert.Equal(new[] { "Red bike" }, UI.Names(f, "dlistPhotos"));
                     UI.Pick(f, "dlistPhotos", i => true);
-                    DisplayList dlistPhotos = UI.Find<DisplayList>(f, "dlistPhotos");
-                    typeof(Control).GetMethod("OnDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dlistPhotos, new object[] { EventArgs.Empty });
+                    UI.DoubleClick(f, "dlistPhotos");
                     Assert.True(UI.Find<Panel>(f, "panelImage").Visible);
                     Assert.Equal("Hide photo", UI.Find<Button>(f, "buttonCancel").Text);
                     UI.Click(f, "buttonCancel");
@@ -203,6 +201,23 @@ namespace Obvivia.FacebookCommunity.Tests
 
             LogErrorMessage objMessage = Assert.IsType<LogErrorMessage>(lstMessages.Single());
             Assert.Contains("Invalid OAuth access token", objMessage.Error.Message);
+
+            // Facebook goes away before a photo is previewed: the failed download is reported and
+            // the dialog stays on the lists
+            Restart(3600);
+            Invoke("FaceboookBrowse", null,
+                UI.On<FormBrowse>(f => UI.Pick(f, "dlistFriends", i => ((FacebookUserItem)i).User.Name == "Ben Friend")),
+                UI.On<FormBrowse>(f => UI.Pick(f, "dlistAlbums", i => true)),
+                UI.On<FormBrowse>(f =>
+                {
+                    UI.Pick(f, "dlistPhotos", i => true);
+                    Restart(3600);
+                    UI.DoubleClick(f, "dlistPhotos");
+                    Assert.False(UI.Find<Panel>(f, "panelImage").Visible);
+                    UI.Click(f, "buttonCancel");
+                }));
+            Assert.IsType<LogErrorMessage>(lstMessages.Last());
+            Assert.Equal(2, lstMessages.Count);
         }
     }
 

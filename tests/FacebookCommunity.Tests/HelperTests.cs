@@ -34,9 +34,12 @@ namespace Obvivia.FacebookCommunity.Tests
         [Fact]
         public void RejectsMalformedDocuments()
         {
-            foreach (string sBad in new[] { "{\"a\":1", "{1:2}", "[1 2]", "\"\\x\"", "nope", "{\"a\":1,\"a\":2}", "1e" })
+            foreach (string sBad in new[] { "{\"a\":1", "{1:2}", "[1 2]", "\"\\x\"", "nope", "{\"a\":1,\"a\":2}", "1e", "{\"a\":\"cut", "[-x]", "-" })
             {
-                Assert.ThrowsAny<Exception>(() => JSONParser.Parse(sBad));
+                // Parsed apart, so that a parse that never ends fails the test
+                System.Threading.Tasks.Task<Exception> objParse = System.Threading.Tasks.Task.Run(() => Record.Exception(() => JSONParser.Parse(sBad)));
+                Assert.True(objParse.Wait(5000), sBad);
+                Assert.NotNull(objParse.Result);
             }
         }
     }
@@ -248,6 +251,14 @@ namespace Obvivia.FacebookCommunity.Tests
                 Assert.Same(objEntry, objCache.Find("http://127.0.0.1:9/missing.png"));
                 Assert.Null(objCache.DownloadData("http://127.0.0.1:9/missing.png", 10));
                 Assert.Null(objCache.DownloadImage("http://127.0.0.1:9/missing.png", 10));
+
+                // With eight downloads under way, a ninth waits its turn and still gets its data
+                string sFile = Path.GetTempFileName();
+                File.WriteAllBytes(sFile, new byte[] { 1, 2, 3 });
+                for (int n = 0; n < 8; n++)
+                    objCache.Find("http://127.0.0.1:9/" + n + ".png");
+                Assert.Equal(new byte[] { 1, 2, 3 }, objCache.DownloadData(new Uri(sFile).ToString(), 10));
+                File.Delete(sFile);
               }
             });
         }

@@ -202,6 +202,11 @@ namespace Obvivia.FacebookCommunity.Tests
             dlist.SelectedItem = dlist.AllItems.First(Match);
         }
 
+        public static void DoubleClick(Form Host, string List)
+        {
+            typeof(Control).GetMethod("OnDoubleClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(Find<DisplayList>(Host, List), new object[] { EventArgs.Empty });
+        }
+
         public static string[] Names(Form Host, string List)
         {
             return Find<DisplayList>(Host, List).AllItems.Select(i => i is FacebookAlbumItem ? ((FacebookAlbumItem)i).Album.Name : ((FacebookPhotoItem)i).Photo.Name).ToArray();
