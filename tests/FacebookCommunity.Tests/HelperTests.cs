@@ -3,6 +3,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Xml;
 using Obvivia.ConnectorCommon;
@@ -37,7 +38,7 @@ namespace Obvivia.FacebookCommunity.Tests
             foreach (string sBad in new[] { "{\"a\":1", "{1:2}", "[1 2]", "\"\\x\"", "nope", "{\"a\":1,\"a\":2}", "1e", "{\"a\":\"cut", "[-x]", "-" })
             {
                 // Parsed apart, so that a parse that never ends fails the test
-                System.Threading.Tasks.Task<Exception> objParse = System.Threading.Tasks.Task.Run(() => Record.Exception(() => JSONParser.Parse(sBad)));
+                Task<Exception> objParse = Task.Run(() => Record.Exception(() => JSONParser.Parse(sBad)));
                 Assert.True(objParse.Wait(5000), sBad);
                 Assert.NotNull(objParse.Result);
             }
