@@ -200,7 +200,7 @@ namespace Obvivia.ConnectorCommon
                 switch (parse)
                 {
                     case StringParse.Idle:
-                        if (c == 92) // '\'
+                        if (c == '\\')
                             parse = StringParse.Escape;
                         else
                             sb.Append(c);
@@ -213,7 +213,7 @@ namespace Obvivia.ConnectorCommon
                                 parse = StringParse.Idle;
                                 break;
                             case '\\':
-                                sb.Append((char)92);
+                                sb.Append('\\');
                                 parse = StringParse.Idle;
                                 break;
                             case '/':
@@ -221,23 +221,23 @@ namespace Obvivia.ConnectorCommon
                                 parse = StringParse.Idle;
                                 break;
                             case 'b':
-                                sb.Append((char)8);
+                                sb.Append('\b');
                                 parse = StringParse.Idle;
                                 break;
                             case 'f':
-                                sb.Append((char)12);
+                                sb.Append('\f');
                                 parse = StringParse.Idle;
                                 break;
                             case 'n':
-                                sb.Append((char)10);
+                                sb.Append('\n');
                                 parse = StringParse.Idle;
                                 break;
                             case 'r':
-                                sb.Append((char)13);
+                                sb.Append('\r');
                                 parse = StringParse.Idle;
                                 break;
                             case 't':
-                                sb.Append((char)9);
+                                sb.Append('\t');
                                 parse = StringParse.Idle;
                                 break;
                             case 'u':
@@ -384,7 +384,7 @@ namespace Obvivia.ConnectorCommon
 
             // The fraction is scaled by its digit count, so leading zeros count. "1.05" gives
             // 5/10^2 = 0.05. "-1.25e2" gives -1 * (1 + 25/100) * 10^2 = -125.
-            double d = nSign * (dIntegerVal + dFractionVal / Math.Pow(10.0, (double)nFractionDigits)) *
+            double d = nSign * (dIntegerVal + dFractionVal / Math.Pow(10.0, nFractionDigits)) *
                 Math.Pow(10.0, nExpSign * lExpVal);
             return new JSONNumber(d);
         }
@@ -426,7 +426,7 @@ namespace Obvivia.ConnectorCommon
     /// <summary>
     /// The base class also stands for the JSON null value. Subclasses override Type and Build.
     /// </summary>
-    public class JSONValue : object
+    public class JSONValue
     {
         public virtual JSONType Type { get { return JSONType.Null; } }
 
@@ -470,36 +470,36 @@ namespace Obvivia.ConnectorCommon
             {
                 switch (c)
                 {
-                    case (char)8:
-                        sb.Append((char)92);
+                    case '\b':
+                        sb.Append('\\');
                         sb.Append('b');
                         break;
-                    case (char)12:
-                        sb.Append((char)92);
+                    case '\f':
+                        sb.Append('\\');
                         sb.Append('f');
                         break;
-                    case (char)10:
-                        sb.Append((char)92);
+                    case '\n':
+                        sb.Append('\\');
                         sb.Append('n');
                         break;
-                    case (char)13:
-                        sb.Append((char)92);
+                    case '\r':
+                        sb.Append('\\');
                         sb.Append('r');
                         break;
-                    case (char)9:
-                        sb.Append((char)92);
+                    case '\t':
+                        sb.Append('\\');
                         sb.Append('t');
                         break;
                     case '\"':
-                        sb.Append((char)92);
+                        sb.Append('\\');
                         sb.Append('"');
                         break;
-                    case (char)92:
-                        sb.Append((char)92);
-                        sb.Append((char)92);
+                    case '\\':
+                        sb.Append('\\');
+                        sb.Append('\\');
                         break;
                     case '/':
-                        sb.Append((char)92);
+                        sb.Append('\\');
                         sb.Append('/');
                         break;
                     default:
