@@ -19,7 +19,7 @@ namespace Obvivia.ConnectorCommon {
 		/// This is used to release the HBITMAP handle that GetHbitmap returns.
 		/// </summary>
 		[DllImport("gdi32.dll", EntryPoint = "DeleteObject", ExactSpelling = true, SetLastError = true)]
-		private static extern Bool DeleteObject(IntPtr hObject);
+		private static extern bool DeleteObject(IntPtr hObject);
 
 		public static Bitmap ToBitmap(BitmapSource Target) {
 			//===================================================================
@@ -94,10 +94,5 @@ namespace Obvivia.ConnectorCommon {
 				BitmapSourceConvert.DeleteObject(handle);
 			}
 		}
-
-		private enum Bool {
-			False = 0,
-			True
-		};
 	}
 }
