@@ -399,7 +399,7 @@ namespace Obvivia.ConnectorCommon
             pixResult.AddLine(Target.Right, Target.Top + CornerWidth, Target.Right, Target.Bottom - CornerWidth);
             pixResult.AddArc(Target.Right - CornerWidth * 2, Target.Bottom - CornerWidth * 2, CornerWidth * 2, CornerWidth * 2, 0, 90);
             pixResult.AddLine(Target.Right - CornerWidth, Target.Bottom, Target.Left + CornerWidth, Target.Bottom);
-            pixResult.AddArc((float)Target.Left, Target.Bottom - CornerWidth * 2, CornerWidth * 2, CornerWidth * 2, 90, 90);
+            pixResult.AddArc(Target.Left, Target.Bottom - CornerWidth * 2, CornerWidth * 2, CornerWidth * 2, 90, 90);
             pixResult.AddLine(Target.Left, Target.Bottom - CornerWidth, Target.Left, Target.Top + CornerWidth);
             return pixResult;
         }

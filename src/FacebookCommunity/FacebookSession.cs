@@ -75,7 +75,7 @@ namespace Obvivia.FacebookCommunity
                 // The token must already be stored before QueryID("Me"), because every request URL
                 // carries it. The cache, user, albums and photos are rebuilt on each successful
                 // login; the previous cache is released first.
-                GCSupport.SafeDispose((IDisposable)objCache);
+                GCSupport.SafeDispose(objCache);
                 objCache = new InternetCache();
 
                 objUser = new FacebookUser(this, QueryID("Me"), FacebookBase.BaseLoadState.Full);
@@ -102,7 +102,7 @@ namespace Obvivia.FacebookCommunity
         {
             sAccessToken = string.Empty;
             // SafeDispose returns null, so Cache reads null until the next Login.
-            objCache = (InternetCache)GCSupport.SafeDispose((IDisposable)objCache);
+            objCache = (InternetCache)GCSupport.SafeDispose(objCache);
         }
 
         /// <summary>
@@ -322,8 +322,7 @@ namespace Obvivia.FacebookCommunity
                 objWebRequest.Method = "GET";
                 JSONObject objResponse = (JSONObject)ProcessRequest(objWebRequest);
                 // List results sit under "data". A response without that key throws.
-                JSONArray objArray = (JSONArray)objResponse.Values["data"];
-                return objArray;
+                return (JSONArray)objResponse.Values["data"];
             }
         }
 
