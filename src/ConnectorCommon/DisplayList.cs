@@ -208,9 +208,9 @@ namespace Obvivia.ConnectorCommon
                     // clicked.
                     if (nEnd < nStart)
                     {
-                        int n1 = nEnd;
+                        int nSwap = nEnd;
                         nEnd = nStart;
-                        nStart = n1;
+                        nStart = nSwap;
                     }
 
                     // Items between the ends are added to the selection. Nothing outside the range

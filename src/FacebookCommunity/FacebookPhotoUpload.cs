@@ -12,10 +12,10 @@ namespace Obvivia.FacebookCommunity
         private string sAlbumID;
         private MediaStream stream;
 
-        public FacebookPhotoUpload(FacebookController Host, string Album, MediaStream TargetStream)
+        public FacebookPhotoUpload(FacebookController Host, string AlbumID, MediaStream TargetStream)
         {
             this.controller = Host;
-            this.sAlbumID = Album;
+            this.sAlbumID = AlbumID;
             this.stream = TargetStream;
             Title = stream.Filename;
         }
