@@ -581,7 +581,7 @@ namespace Obvivia.ConnectorCommon
             {
                 lock (lstBackgroundRedraw)
                 {
-                    // dtLastRedrawRequest is only ever MinValue in the code shown, so this
+                    // dtLastRedrawRequest is never set to anything but MinValue, so this
                     // difference is negative and the partial-invalidate branch runs.
                     TimeSpan ts = dtLastRedrawRequest.Subtract(dtLastPaint);
                     if (ts.TotalSeconds > 3)
